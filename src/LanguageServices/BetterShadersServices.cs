@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.VisualStudio.Shell;
-using ShaderlabVSPro.Core;
 using Task = System.Threading.Tasks.Task;
 
 namespace ShaderlabVSPro.LanguageServices

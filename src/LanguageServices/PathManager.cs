@@ -593,7 +593,7 @@ namespace ShaderlabVSPro.LanguageServices
 
         private static string GetExtensionsFolder()
         {
-            string path = Assembly.GetExecutingAssembly().CodeBase.Substring(8);
+            string path = new System.Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
             var info = new FileInfo(path);
             return info.DirectoryName;
         }

@@ -1,6 +1,5 @@
 using Microsoft.VisualStudio.Text;
 using Newtonsoft.Json;
-using ShaderlabVSPro.Core;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,7 +71,7 @@ namespace ShaderlabVSPro.LanguageServices
         public string Name { get; set; }
         public bool IsMethod { get; set; }
 
-        public VariableHierarchyItem(string name, bool isMethod)
+        public VariableHierarchyItem(string name, bool isMethod = false)
         {
             Name = name;
             IsMethod = isMethod;

@@ -1,8 +1,6 @@
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Operations;
-using ShaderlabVSPro.LanguageServices.COM;
-using ShaderlabVSPro.Synax;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

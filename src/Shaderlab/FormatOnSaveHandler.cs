@@ -13,7 +13,7 @@ namespace ShaderlabVSPro.Shaderlab
     /// Formats the whole document before a save, only when FormatOnSave is enabled.
     /// </summary>
     [Export(typeof(ICommandHandler))]
-    [ContentType(ShaderlabInfo.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
+    [ContentType(Constants.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
     [Name("ShaderlabFormatOnSave")]
     internal class FormatOnSaveHandler : ICommandHandler<SaveCommandArgs>
     {

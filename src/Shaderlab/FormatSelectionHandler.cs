@@ -17,7 +17,7 @@ namespace ShaderlabVSPro.Shaderlab
     ///     but if nothing is needed to be formatted inside a valid SnapshotSpan, it will just skip formatting.
     /// </summary>
     [Export(typeof(ICommandHandler))]
-    [ContentType(ShaderlabInfo.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
+    [ContentType(Constants.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
     [Name("ShaderlabFormatSelectionHandler")]
     internal class FormatSelectionHandler : ICommandHandler<FormatSelectionCommandArgs>
     {

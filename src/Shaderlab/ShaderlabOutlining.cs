@@ -50,7 +50,7 @@ namespace ShaderlabVSPro.Shaderlab
             { "BEGIN_DEFINES","END_DEFINES"},
             { "BEGIN_CODE","END_CODE"},
 
-            { "BEGIN_SUBSHADERS","BEGIN_SUBSHADERS"},
+            { "BEGIN_SUBSHADERS","END_SUBSHADERS"},
             { "BEGIN_PASS","END_PASS"},
 
             { "BEGIN_BLACKBOARD","END_BLACKBOARD"},

@@ -11,7 +11,7 @@ namespace ShaderlabVSPro.Shaderlab
     /// </summary>
     [Export(typeof(ITaggerProvider))]
     [TagType(typeof(OutliningRegionTag))]
-    [ContentType(ShaderlabInfo.ContentType)]
+    [ContentType(Constants.ContentType)]
     internal class ShaderlabOutliningTagProvider : ITaggerProvider
     {
         public ITagger<T> CreateTagger<T>(ITextBuffer buffer) where T : ITag

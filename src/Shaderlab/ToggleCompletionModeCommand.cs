@@ -57,7 +57,7 @@ namespace ShaderlabVSPro.Shaderlab
                 WritableSettingsStore settingsStore = settingsManager.GetWritableSettingsStore(SettingsScope.UserSettings);
                 settingsStore.CreateCollection("ShaderlabVS");
                 settingsStore.SetBoolean("ShaderlabVS", "ToggleCompletionMode", false);
-                return new CommandState(isAvailable: true, isChecked: false, null, supportsChecking: false);
+                return new CommandState(isAvailable: true, isChecked: false, null);
             }
 
             var propertyCollection = readOnlyStore.GetPropertyNames("ShaderlabVS");
@@ -67,12 +67,12 @@ namespace ShaderlabVSPro.Shaderlab
             {
                 WritableSettingsStore settingsStore = settingsManager.GetWritableSettingsStore(SettingsScope.UserSettings);
                 settingsStore.SetBoolean("ShaderlabVS", "ToggleCompletionMode", false);
-                return new CommandState(isAvailable: true, isChecked: false, null, supportsChecking: false);
+                return new CommandState(isAvailable: true, isChecked: false, null);
             }
 
             var newValue = readOnlyStore.GetBoolean("ShaderlabVS", "ToggleCompletionMode");
-            // isChecked follows the stored flag. supportsChecking stays false.
-            return new CommandState(isAvailable: true, isChecked: newValue, null, supportsChecking: false);
+            // isChecked follows the stored flag.
+            return new CommandState(isAvailable: true, isChecked: newValue, null);
         }
         #endregion
     }

@@ -7,7 +7,7 @@ using Microsoft.VisualStudio.Utilities;
 namespace ShaderlabVSPro.Shaderlab
 {
     [Export(typeof(ICommandHandler))]
-    [ContentType(ShaderlabInfo.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
+    [ContentType(Constants.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
     [Name("ShaderlabToggleLineComment")]
     internal class ToggleLineSelectionCommentHandler : ICommandHandler<ToggleLineCommentCommandArgs>
     {

@@ -10,7 +10,7 @@ namespace ShaderlabVSPro.Shaderlab
     /// set to false.
     /// </summary>
     [Export(typeof(ICommandHandler))]
-    [ContentType(ShaderlabInfo.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
+    [ContentType(Constants.ContentType)]/*指定我们的作用文件类型（一般是和自己的插件文件扩展名相同）*/
     [Name("ShaderlabUnCommentSelectionHandler")]
     internal class UnCommentSelectionHandler : ICommandHandler<UncommentSelectionCommandArgs>
     {
