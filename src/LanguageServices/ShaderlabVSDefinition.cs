@@ -33,7 +33,7 @@ namespace ShaderlabVSPro.LanguageServices
                         new Capture() { Index = 2, Scope = ScopeName.Type },
                     }
                 },
-                new TokenizerRule() { scopeName = ScopeName.Number, Regex = @"(?:\b0[xX][0-9a-fA-F]+|\b\d+(?:\.\d*)?|\.\d+)(?:[eE][+-]?\d+)?[fFhHuUlL]?" },
+                new TokenizerRule() { scopeName = ScopeName.Number, Regex = @"(?:\b0[xX][0-9a-fA-F]+|\b\d+(?:\.\d*)?|\.\d+)(?:[eE][+-]?\d+)?[fFhHuUlL]?(?![a-zA-Z_\d])" },
                 new TokenizerRule() { scopeName = ScopeName.KeywordControl, Regex = @"\b(?:if|else|for|while|do|switch|case|default|break|continue|return|discard)\b" },
                 new TokenizerRule()
                 {
@@ -51,7 +51,7 @@ namespace ShaderlabVSPro.LanguageServices
                 "GLSLPROGRAM", "ENDGLSL", "GLSLINCLUDE", "Cull", "ZWrite", "ZTest", "ZClip", "Blend", "BlendOp", "AlphaToMask",
                 "ColorMask", "Offset", "Stencil", "Ref", "ReadMask", "WriteMask", "Comp", "Fail", "ZFail", "Lighting",
                 "SeparateSpecular", "AlphaTest", "Fog", "Mode", "Bind", "Material", "SetTexture", "Combine", "On", "Off", "Back",
-                "Front", "Range", "Float", "Int", "Integer", "Color", "Vector", "Cube", "Any", "CBUFFER_START", "CBUFFER_END",
+                "Front", "Range", "Float", "Int", "Integer", "Color", "Vector", "2D", "3D", "Cube", "Any", "CBUFFER_START", "CBUFFER_END",
                 "struct", "cbuffer", "tbuffer", "uniform", "static", "const", "extern", "in", "out", "inout", "inline", "register",
                 "packoffset", "typedef", "true", "false", "nointerpolation", "linear", "centroid", "noperspective", "sample",
                 "groupshared", "precise", "row_major", "column_major", "snorm", "unorm",
