@@ -590,7 +590,7 @@ namespace ShaderlabVSPro.LanguageServices
                                     // #endif, #else and #elif sit one directive level out, in line
                                     // with their #if.
                                     lines[i] = this.GetTabByLevel(macroTabLevel - 1) + trimedLine;
-                                    if (macroCloseSymboCount >= 0)
+                                    if (macroCloseSymboCount > 0)
                                     {
                                         level--;
                                         macroCloseSymboCount--;

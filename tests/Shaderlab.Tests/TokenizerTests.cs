@@ -29,5 +29,28 @@ namespace Shaderlab.Tests
             Assert.Equal(ScopeName.Function, ScopeOf(code, "dot"));
             Assert.Equal(ScopeName.Number, ScopeOf(code, "2.5"));
         }
+
+        [Fact]
+        public void EdgesOfCommentsStringsNumbersAndKeywords()
+        {
+            Assert.Equal(ScopeName.Comment, ScopeOf("a /* one\ntwo */ b", "/* one\ntwo */"));
+            Assert.Equal(ScopeName.String, ScopeOf("s = \"say \\\"hi\\\"\";", "\"say \\\"hi\\\"\""));
+
+            var tokens = Parser.Parse("x=1.5+y;");
+            Assert.Equal(ScopeName.Number, tokens.Single(t => t.text == "1.5").scope);
+            Assert.Equal(ScopeName.Operator, tokens.Single(t => t.text == "+").scope);
+
+            Assert.Equal(ScopeName.KeywordControl, ScopeOf("if (a) return;", "if"));
+            Assert.Equal(ScopeName.PropertyName, ScopeOf("_Color (\"Tint\", Color) = (1,1,1,1)", "_Color"));
+        }
+
+        [Fact]
+        public void AStructRuleSplitsItsCaptures()
+        {
+            var tokens = Parser.Parse("struct v2f {");
+
+            Assert.Equal(ScopeName.KeyWord, tokens.Single(t => t.text == "struct").scope);
+            Assert.Equal(ScopeName.Type, tokens.Single(t => t.text == "v2f").scope);
+        }
     }
 }
