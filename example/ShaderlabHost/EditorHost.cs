@@ -60,7 +60,7 @@ namespace ShaderlabHost
         {
             var extensionTypes = Assembly.Load("ShaderlabVSPro").GetTypes().Where(LoadsWithoutWpf);
             var catalog = new TypeCatalog(extensionTypes.Concat(typeof(TextView).Assembly.GetTypes()));
-            var container = new CompositionContainer(catalog);
+            var container = new CompositionContainer(catalog, CompositionOptions.IsThreadSafe);
             container.ComposeExportedValue<SVsServiceProvider>(null);
             return container;
         }
