@@ -4,6 +4,9 @@ using Microsoft.VisualStudio.Text;
 using ShaderlabHost;
 using Xunit;
 
+// The jobs share the extension's static caches and post work to the thread pool; run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Shaderlab.Tests
 {
     /// <summary>
