@@ -38,7 +38,7 @@ namespace Shaderlab.Stubs
             this.textBuffer = textBuffer;
         }
 
-        public IContentType ContentType => textBuffer.ContentType;
+        IContentType ITextStructureNavigator.ContentType => throw new NotImplementedException();
 
         public TextExtent GetExtentOfWord(SnapshotPoint currentPosition)
         {
@@ -110,9 +110,9 @@ namespace Shaderlab.Stubs
 
         public string Classification { get; }
 
-        public IEnumerable<IClassificationType> BaseTypes => Enumerable.Empty<IClassificationType>();
+        IEnumerable<IClassificationType> IClassificationType.BaseTypes => throw new NotImplementedException();
 
-        public bool IsOfType(string type) => Classification == type;
+        bool IClassificationType.IsOfType(string type) => throw new NotImplementedException();
     }
 
     public class QuickInfoSession : IAsyncQuickInfoSession
@@ -127,9 +127,9 @@ namespace Shaderlab.Stubs
 
         public ITextView TextView { get; }
 
-        public PropertyCollection Properties { get; } = new PropertyCollection();
-
         public SnapshotPoint? GetTriggerPoint(ITextSnapshot snapshot) => snapshot.TextBuffer == triggerPoint.TextBuffer ? triggerPoint.GetPoint(snapshot) : (SnapshotPoint?)null;
+
+        PropertyCollection IPropertyOwner.Properties => throw new NotImplementedException();
 
         ITrackingPoint IAsyncQuickInfoSession.GetTriggerPoint(ITextBuffer textBuffer) => throw new NotImplementedException();
         Task IAsyncQuickInfoSession.DismissAsync() => throw new NotImplementedException();
@@ -145,17 +145,15 @@ namespace Shaderlab.Stubs
     {
         private readonly ITrackingPoint triggerPoint;
 
-        public SignatureHelpSession(ITextView textView, ITrackingPoint triggerPoint)
+        public SignatureHelpSession(ITrackingPoint triggerPoint)
         {
-            TextView = textView;
             this.triggerPoint = triggerPoint;
         }
 
-        public ITextView TextView { get; }
-
-        public PropertyCollection Properties { get; } = new PropertyCollection();
-
         public SnapshotPoint? GetTriggerPoint(ITextSnapshot textSnapshot) => textSnapshot.TextBuffer == triggerPoint.TextBuffer ? triggerPoint.GetPoint(textSnapshot) : (SnapshotPoint?)null;
+
+        ITextView IIntellisenseSession.TextView => throw new NotImplementedException();
+        PropertyCollection IPropertyOwner.Properties => throw new NotImplementedException();
 
         ReadOnlyObservableCollection<ISignature> ISignatureHelpSession.Signatures => throw new NotImplementedException();
         ISignature ISignatureHelpSession.SelectedSignature { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }

@@ -22,9 +22,9 @@ namespace Shaderlab.Stubs
 
         public string TypeName { get; }
 
-        public string DisplayName => TypeName;
+        string IContentType.DisplayName => throw new NotImplementedException();
 
-        public IEnumerable<IContentType> BaseTypes => baseTypes;
+        IEnumerable<IContentType> IContentType.BaseTypes => throw new NotImplementedException();
 
         public bool IsOfType(string type)
         {
@@ -129,7 +129,7 @@ namespace Shaderlab.Stubs
 
         public int VersionNumber { get; }
 
-        public int ReiteratedVersionNumber => VersionNumber;
+        int ITextVersion.ReiteratedVersionNumber => throw new NotImplementedException();
 
         public int Length { get; }
 
@@ -309,13 +309,13 @@ namespace Shaderlab.Stubs
 
         public SnapshotSpan Extent => new SnapshotSpan(Start, End);
 
-        public SnapshotSpan ExtentIncludingLineBreak => new SnapshotSpan(Start, EndIncludingLineBreak);
+        SnapshotSpan ITextSnapshotLine.ExtentIncludingLineBreak => throw new NotImplementedException();
 
         public int Length => End - Start;
 
-        public int LengthIncludingLineBreak => EndIncludingLineBreak - Start;
+        int ITextSnapshotLine.LengthIncludingLineBreak => throw new NotImplementedException();
 
-        public int LineBreakLength => EndIncludingLineBreak - End;
+        int ITextSnapshotLine.LineBreakLength => throw new NotImplementedException();
 
         public string GetText() => Extent.GetText();
 

@@ -36,11 +36,11 @@ namespace Shaderlab.Stubs
 
         public IViewScroller ViewScroller { get; } = new ViewScroller();
 
-        public PropertyCollection Properties { get; } = new PropertyCollection();
-
         public bool IsClosed => false;
 
         public ITextViewLine GetTextViewLineContainingBufferPosition(SnapshotPoint bufferPosition) => new TextViewLine(bufferPosition.GetContainingLine());
+
+        PropertyCollection IPropertyOwner.Properties => throw new NotImplementedException();
 
         void ITextView.DisplayTextLineContainingBufferPosition(SnapshotPoint bufferPosition, double verticalDistance, ViewRelativePosition relativeTo) => throw new NotImplementedException();
         void ITextView.DisplayTextLineContainingBufferPosition(SnapshotPoint bufferPosition, double verticalDistance, ViewRelativePosition relativeTo, double? viewportWidthOverride, double? viewportHeightOverride) => throw new NotImplementedException();
@@ -145,7 +145,7 @@ namespace Shaderlab.Stubs
             this.view = view;
         }
 
-        public bool IsActive { get; set; } = true;
+        bool ITextSelection.IsActive { get => true; set => throw new NotImplementedException(); }
 
         public VirtualSnapshotPoint Start => new VirtualSnapshotPoint(span == null ? view.Caret.Position.BufferPosition : span.GetStartPoint(view.TextSnapshot));
 
@@ -336,7 +336,7 @@ namespace Shaderlab.Stubs
             this.point = point;
         }
 
-        public ITextBuffer AnchorBuffer => point.TextBuffer;
+        ITextBuffer IMappingPoint.AnchorBuffer => throw new NotImplementedException();
 
         public SnapshotPoint? GetPoint(ITextBuffer targetBuffer, PositionAffinity affinity)
         {

@@ -256,7 +256,7 @@ namespace ShaderlabHost
         public List<ISignature> Signatures(int position)
         {
             var source = Export<ISignatureHelpSourceProvider>().TryCreateSignatureHelpSource(Buffer);
-            var session = new SignatureHelpSession(View, Buffer.CurrentSnapshot.CreateTrackingPoint(position, PointTrackingMode.Positive));
+            var session = new SignatureHelpSession(Buffer.CurrentSnapshot.CreateTrackingPoint(position, PointTrackingMode.Positive));
             var signatures = new List<ISignature>();
             source.AugmentSignatureHelpSession(session, signatures);
             return signatures;
