@@ -105,12 +105,6 @@ namespace ShaderlabHost
 
         public void Select(int start, int end) => View.Selection.Select(new SnapshotSpan(Buffer.CurrentSnapshot, Span.FromBounds(start, end)), false);
 
-        public void SelectLines(int firstLine, int lastLine)
-        {
-            var snapshot = Buffer.CurrentSnapshot;
-            Select(snapshot.GetLineFromLineNumber(firstLine).Start, snapshot.GetLineFromLineNumber(lastLine).End);
-        }
-
         private bool RunCommand<TArgs>(string handlerName, TArgs args) where TArgs : CommandArgs
         {
             var handler = (ICommandHandler<TArgs>)Export<ICommandHandler>(handlerName);
@@ -173,24 +167,24 @@ namespace ShaderlabHost
             return Text;
         }
 
-        public string Comment(int firstLine, int lastLine)
-        {
-            SelectLines(firstLine, lastLine);
-            RunCommand("ShaderlabCommentSelectionHandler", new CommentSelectionCommandArgs(View, Buffer));
-            return Text;
-        }
+        public string Comment(int firstLine, int lastLine) =>
+            RunOnLines(firstLine, lastLine, "ShaderlabCommentSelectionHandler", new CommentSelectionCommandArgs(View, Buffer));
 
-        public string Uncomment(int firstLine, int lastLine)
-        {
-            SelectLines(firstLine, lastLine);
-            RunCommand("ShaderlabUnCommentSelectionHandler", new UncommentSelectionCommandArgs(View, Buffer));
-            return Text;
-        }
+        public string Uncomment(int firstLine, int lastLine) =>
+            RunOnLines(firstLine, lastLine, "ShaderlabUnCommentSelectionHandler", new UncommentSelectionCommandArgs(View, Buffer));
 
-        public string ToggleComment(int firstLine, int lastLine)
+        public string ToggleComment(int firstLine, int lastLine) =>
+            RunOnLines(firstLine, lastLine, "ShaderlabToggleLineComment", new ToggleLineCommentCommandArgs(View, Buffer));
+
+        /// <summary>
+        /// Selects the lines from the start of the first to the end of the last, runs the command
+        /// and returns the new text.
+        /// </summary>
+        private string RunOnLines<TArgs>(int firstLine, int lastLine, string handlerName, TArgs args) where TArgs : CommandArgs
         {
-            SelectLines(firstLine, lastLine);
-            RunCommand("ShaderlabToggleLineComment", new ToggleLineCommentCommandArgs(View, Buffer));
+            var snapshot = Buffer.CurrentSnapshot;
+            Select(snapshot.GetLineFromLineNumber(firstLine).Start, snapshot.GetLineFromLineNumber(lastLine).End);
+            RunCommand(handlerName, args);
             return Text;
         }
 
