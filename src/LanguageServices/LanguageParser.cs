@@ -138,6 +138,11 @@ namespace ShaderlabVSPro.LanguageServices
                     }
 
                     Group group = innerMatch.Groups[i];
+                    // An optional group that took no part in the match has no place in the text.
+                    if (!group.Success)
+                    {
+                        continue;
+                    }
 
                     // Text inside the match that lies before this group and after the previous
                     // one.

@@ -542,7 +542,7 @@ namespace ShaderlabVSPro.LanguageServices
                     var subPackageName = GetPackageNameInInclude(filePathInCode);
                     if (string.IsNullOrEmpty(subPackageName))
                     {
-                        return testPath;
+                        return string.Empty;
                     }
 
                     var fileName = filePathInCode.Substring(@"packages/".Length + subPackageName.Length + 1);

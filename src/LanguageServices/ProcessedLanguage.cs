@@ -48,8 +48,8 @@ namespace ShaderlabVSPro.LanguageServices
             var regex = new StringBuilder();
             regex.AppendLine("(?x)");
             // Order matters: alternation tries the branches left to right, so a rule wins over a
-            // bare word or operator at the same position. BuildRules is also the only builder that
-            // writes its first branch without a leading "|".
+            // bare word or operator at the same position. The first branch written has no leading
+            // "|".
             BuildRules(regex, language);
             BuildKeywords(regex, language);
             BuildOperators(regex, language);
@@ -64,7 +64,8 @@ namespace ShaderlabVSPro.LanguageServices
         private void BuildKeywords(StringBuilder regex, Language language)
         {
             var scopeName = string.Format("ShaderlabText");
-            var builder = string.Format(@"|(?<{0}>\w+)", scopeName);
+            // Without rules this is the first branch, which takes no leading "|".
+            var builder = string.Format(@"{1}(?<{0}>\w+)", scopeName, ScopeMaps.Count == 0 ? string.Empty : "|");
 
             // A null capture list tells the parser to emit this group's match as one whole token.
             ScopeMaps.Add(scopeName, null);

@@ -51,7 +51,7 @@ namespace ShaderlabVSPro.LanguageServices
         /// <summary>
         /// The string regular expression
         /// </summary>
-        private static Regex StringPattern = new Regex(@"[^\n]*?(?<!\\)", RegexOptions.ExplicitCapture | RegexOptions.Compiled);
+        private static Regex StringPattern = new Regex(@"""[^\n]*?(?<!\\)""", RegexOptions.ExplicitCapture | RegexOptions.Compiled);
         /// <summary>
         /// Initializes static members of the <see cref="ShaderlabFormatter"/> class.
         /// </summary>
@@ -410,7 +410,7 @@ namespace ShaderlabVSPro.LanguageServices
                     // Example: with tabSize 4 at level 2, levelCount is 8. A line indented 2
                     // columns is cut back to the tab stop at or below its indent, here column 0,
                     // so it is kept whole. A blank line also starts at 0, since -1 % 4 is -1.
-                    if (index == -1 || (index + 1) < levelCount)
+                    if (index == -1 || index < levelCount)
                     {
                         int start = index - (index % this.tabSize);
                         trimedLine = spacedLine.Substring(start);
@@ -419,7 +419,7 @@ namespace ShaderlabVSPro.LanguageServices
                     {
                         // The current level's tabs are prepended below, so removing levelCount
                         // columns here keeps only the extra indentation.
-                        trimedLine = trimedLine.Substring(levelCount);
+                        trimedLine = spacedLine.Substring(levelCount);
                     }
 
                 }
@@ -1165,7 +1165,7 @@ namespace ShaderlabVSPro.LanguageServices
 
             replaceFomrat = replaceFomrat.RegexReplaceIngoreCase(@"[ \t]*?,[ \t]*", @", ");
 
-            replaceFomrat = replaceFomrat.RegexReplaceIngoreCase(@"[ \t]*\?[\t]*", @" ? ");
+            replaceFomrat = replaceFomrat.RegexReplaceIngoreCase(@"[ \t]*\?[ \t]*", @" ? ");
 
             // http://regexr.com/3fthk
             // float a = 1e-3;
@@ -1231,7 +1231,7 @@ namespace ShaderlabVSPro.LanguageServices
         /// <returns>Formatted code</returns>
         private string FormatSwitchCase(string code)
         {
-            return code.RegexReplaceIngoreCase(@"case[ \t]+(\S+)*[ \t]*:", @"case $1:").RegexReplaceIngoreCase(@"default[ \t]*:", @"default:");
+            return code.RegexReplaceIngoreCase(@"case[ \t]+(\S*)[ \t]*:", @"case $1:").RegexReplaceIngoreCase(@"default[ \t]*:", @"default:");
         }
 
         /// <summary>

@@ -381,8 +381,8 @@ namespace ShaderlabVSPro.LanguageServices
                 var files = Directory.GetFiles(path);
                 foreach (var file in files)
                 {
-                    // Names ending in ".meta" are left out.
-                    if (!file.StartsWith(".") && !file.EndsWith(".meta"))
+                    // Hidden names starting with "." and names ending in ".meta" are left out.
+                    if (!Path.GetFileName(file).StartsWith(".") && !file.EndsWith(".meta"))
                     {
                         var fileName = Path.GetFileName(file);
                         items.Add(new ShaderlabCompletion(fileName, fileName, "", ShaderlabKindType.File,""));
@@ -391,7 +391,7 @@ namespace ShaderlabVSPro.LanguageServices
                 var folders = Directory.GetDirectories(path);
                 foreach (var folder in folders)
                 {
-                    if (!folder.StartsWith(".") && !folder.EndsWith(".meta"))
+                    if (!Path.GetFileName(folder).StartsWith(".") && !folder.EndsWith(".meta"))
                     {
                         var folderName = Path.GetFileName(folder);
                         folderName = PathManager.GetCleanPackagePolderName(folderName);
@@ -1216,6 +1216,7 @@ namespace ShaderlabVSPro.LanguageServices
         }
         static bool IsCommentLine(string lineText)
         {
+            lineText = lineText.Trim();
             if (lineText.StartsWith("//") || lineText.StartsWith("/*") || lineText.EndsWith("*/"))
                 return true;
             return false;
@@ -1602,8 +1603,8 @@ namespace ShaderlabVSPro.LanguageServices
                     if (variable != null)
                         tmpTypeName = variable.Description;
                 }
-                // A name that also has an entry in the value data takes its type from that entry.
-                if (!string.IsNullOrEmpty(tmpTypeName) && DataManager.Instance.Values.Items.ContainsKey(variableName))
+                // A name declared nowhere in the code takes its type from its entry in the value data.
+                if (string.IsNullOrEmpty(tmpTypeName) && DataManager.Instance.Values.Items.ContainsKey(variableName))
                 {
                     tmpTypeName = DataManager.Instance.Values.Items[variableName].type;
                 }
@@ -1659,7 +1660,7 @@ namespace ShaderlabVSPro.LanguageServices
                 return string.Empty;
             var left = searchText.Substring(0, end).Trim();
             var pos = -1;
-            for (int i = end - 1; i >= 0; i--)
+            for (int i = left.Length - 1; i >= 0; i--)
             {
                 var c = left[i];
                 //method name is always start with split charator
@@ -1671,7 +1672,7 @@ namespace ShaderlabVSPro.LanguageServices
             }
             if (pos == -1)
                 return string.Empty;
-            return left.Substring(pos + 1, end - pos - 1);
+            return left.Substring(pos + 1, left.Length - pos - 1);
         }
         /// <summary>
         /// offset moves where the scan starts. With -1 the final character is left out, which is

@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using ShaderlabVSPro.LanguageServices;
 using Xunit;
 
@@ -41,6 +43,23 @@ namespace Shaderlab.Tests
             const string code = "Pass\n{\nCGPROGRAM\n#if A\nfloat a;\n#if B\nfloat b;\n#endif\n#else\nfloat c;\n#endif\nvoid f(){\n#ifdef X\nx=1;\n#endif\n}\nENDCG\n}\n";
 
             Assert.Equal("Pass\n{\n    CGPROGRAM\n" + directives + "    ENDCG\n}", Format(code, mode: (MacroAlignmentMode)mode));
+        }
+
+        [Fact]
+        public void MacroContinuationLinesKeepAllTheirCode()
+        {
+            // One line indented with tabs, one indented a column short of the level's 8.
+            const string code = "Pass\n{\nSubShader\n{\n#define M(a) \\\n\t\t\t\tfoo(a); \\\n       bar(a)\n}\n}\n";
+
+            Assert.Equal("Pass\n{\n    SubShader\n    {\n        #define M(a) \\\n                foo(a); \\\n           bar(a)\n    }\n}", Format(code));
+        }
+
+        [Fact]
+        public void ACaseWithoutAColonIsFormattedAtOnce()
+        {
+            var format = Task.Run(() => Format("// case " + new string('a', 40) + "\n"));
+
+            Assert.True(format.Wait(TimeSpan.FromSeconds(10)));
         }
 
         [Fact]

@@ -154,6 +154,11 @@ namespace Shaderlab.Tests
 
             Assert.Equal("v2f", word);
             Assert.Equal(7, location.Span.iStartLine);
+
+            // A member of a call's result, with a space before the call's '('.
+            var call = Open("struct v2f\n{\n    float4 pos : SV_POSITION;\n};\nv2f vert (float4 v)\n{\n    v2f o;\n    return o;\n}\nfloat4 p = vert (1).pos;\n");
+
+            Assert.Equal(2, call.Definition(At(call, 9, ".pos") + 4, out word).Span.iStartLine);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ShaderlabVSPro.LanguageServices;
 using Xunit;
@@ -51,6 +52,26 @@ namespace Shaderlab.Tests
 
             Assert.Equal(ScopeName.KeyWord, tokens.Single(t => t.text == "struct").scope);
             Assert.Equal(ScopeName.Type, tokens.Single(t => t.text == "v2f").scope);
+        }
+
+        [Fact]
+        public void OptionalGroupsAndLanguagesWithoutRules()
+        {
+            var optional = new TokenizerRule
+            {
+                scopeName = "Pair",
+                Regex = "(a)(b)?(c)",
+                Captures = new[] { new Capture { Index = 1, Scope = "A" }, new Capture { Index = 3, Scope = "C" } }
+            };
+            var withRule = new LanguageParser(new ProcessedLanguage(new Language { Keywords = new List<string>(), Operators = new List<string> { ";" }, Rules = new List<TokenizerRule> { optional } }));
+            var tokens = withRule.Parse("ac;");
+
+            Assert.Equal("ac;", string.Concat(tokens.Select(t => t.text)));
+            Assert.Equal(new[] { 0, 1, 2 }, tokens.Where(t => t.text.Length > 0).Select(t => t.offset));
+
+            var noRules = new LanguageParser(new ProcessedLanguage(new Language { Keywords = new List<string> { "x" }, Operators = new List<string> { ";" } }));
+
+            Assert.Equal(new[] { "ShaderlabKeyword", ScopeName.Operator }, noRules.Parse("x;").Select(t => t.scope));
         }
     }
 }
