@@ -22,7 +22,7 @@ namespace ShaderlabVSPro.LanguageServices
         /// Matches a return type and name whose '(' sits on a following line.
         /// </summary>
         public readonly static Regex BreakingLineFunctionsRegex = new Regex(@"[0-9a-zA-Z_]+\s+([0-9a-zA-Z_]+)[\r\n]+\(",
-            RegexOptions.ExplicitCapture | RegexOptions.Compiled);
+            RegexOptions.Compiled);
 
         public readonly static Regex ShaderConfigPattern =
             new Regex(@"(Blend|ZWrite|ZTest|Cull|Comp|Fail|ZFail|Offset|Lighting|SeparateSpecular|AlphaTest|Mode|Bind)\s.+?",

@@ -29,14 +29,16 @@ namespace ShaderlabVSPro.Shaderlab
         {
             var GlobalOptions = ShaderlabVSProPackage.GetOptions<ShaderlabFormattingOptions>(ServiceProvider);
             // If the options are missing or the setting is off, the document is left unformatted.
+            // Either way false lets the save go on to the next handler.
             if (GlobalOptions == null || GlobalOptions.FormatOnSave ==false)
             {
-                return true;
+                return false;
             }
 
             // Uses the same formatting path as Format Document, passing along this save command's
             // arguments and context.
-            return FormatDocumentHandler.ExecuteFormatDocument(args, executionContext, ServiceProvider);
+            FormatDocumentHandler.ExecuteFormatDocument(args, executionContext, ServiceProvider);
+            return false;
         }
 
 

@@ -300,8 +300,8 @@ namespace ShaderlabVSPro.Shaderlab
             var isAnyConflictBlockCommentSpan = blockCommentSpans.Any(item => item.Span.IntersectsWith(span));
 			if (isAnyConflictBlockCommentSpan)
             {
-                // The snapshot is marked current here even though the function cache was not
-                // rebuilt on this path.
+                // The function cache is rebuilt too before the snapshot is marked current.
+                HighlightingBreakingLineFunctionsIfNeeds(span.Snapshot);
                 lastSnapshot = span.Snapshot;
                 return blockCommentSpans;
             }

@@ -198,7 +198,9 @@ namespace ShaderlabVSPro.Shaderlab
                 start = start - 1;
                 curr = start.GetChar();
             }
-            while (end.GetChar() != '"')
+            // The closing quote may not be typed yet, so the scan stops at the end of the line.
+            var lineEnd = currentPoint.GetContainingLine().End;
+            while (end < lineEnd && end.GetChar() != '"')
             {
                 end = end + 1;
             }
@@ -386,9 +388,10 @@ namespace ShaderlabVSPro.Shaderlab
                 {
                     rtn = ShaderlabCaching.TagsKeyCompletions.Select(it =>
                     {
+                        // The cached items are shared, so a copy takes the stripped text.
                         if (ShaderlabCompletionCommandHandlder.ShowCompletionList | followedByQuote)
                         {
-                            it.InsertText = it.InsertText.Replace("\"", "");
+                            it = new ShaderlabCompletion(it.DisplayText, it.InsertText.Replace("\"", ""), it.Description, it.Type, it.Documentaion);
                         }
                         return it;
                     })
@@ -431,7 +434,8 @@ namespace ShaderlabVSPro.Shaderlab
             {
                 insertPosInLine--;
             }
-            if (insertPosInLine > 1 && lineText[insertPosInLine] == ':')
+            // A "::" is a scope, not the colon before a semantic.
+            if (insertPosInLine > 1 && lineText[insertPosInLine] == ':' && lineText[insertPosInLine - 1] == ':')
             {
                 return false;
             }
@@ -787,7 +791,7 @@ namespace ShaderlabVSPro.Shaderlab
         private bool isDispose;
         public void Dispose()
         {
-            if (isDispose)
+            if (!isDispose)
             {
                 GC.SuppressFinalize(this);
                 isDispose = true;

@@ -15,7 +15,7 @@ namespace ShaderlabVSPro.Shaderlab
         [Category("Formatting Style")]
         [DisplayName("Place open brace on new line")]
         [DefaultValue(true)]
-        public bool PlaceBraceOnNewLine { get; set; }
+        public bool PlaceBraceOnNewLine { get; set; } = true;
 
         [Category("Formatting Style")]
         [DisplayName("Align macro modes")]

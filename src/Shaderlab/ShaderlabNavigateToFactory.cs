@@ -60,6 +60,7 @@ namespace ShaderlabVSPro.Shaderlab
         public void Dispose()
         {
             StopSearch();
+            ((ShaderlabNavigateToItemDisplayFactory)displayFactory).Dispose();
         }
 
         public void StartSearch(INavigateToCallback callback, string searchValue)
@@ -69,9 +70,13 @@ namespace ShaderlabVSPro.Shaderlab
             StopSearch();
 
             if (vsTextManager == null)
+            {
+                callback.Done();
                 return;
+            }
 
-            // Searches only the document in the active view, off the UI thread.
+            // Searches only the document in the active view, off the UI thread. However the work
+            // ends, even cancelled before it starts, the callback is told the search is done.
             System.Threading.Tasks.Task.Run(() =>
             {
 
@@ -80,6 +85,9 @@ namespace ShaderlabVSPro.Shaderlab
                 vsTextManager.GetActiveView(0, null, out vsTextView);
 
                 IWpfTextView textView = factory.adaptersFactoryService.GetWpfTextView(vsTextView);
+                // No active view, or one that is not a text view.
+                if (textView == null)
+                    return;
                 ITextDocument textDocument;
                 factory.textDocumentFactoryService.TryGetTextDocument(textView.TextBuffer, out textDocument);
 
@@ -111,7 +119,7 @@ namespace ShaderlabVSPro.Shaderlab
                         }
                     }
                 });
-            }, _cancellationTokenSource.Token);
+            }, _cancellationTokenSource.Token).ContinueWith(task => callback.Done(), System.Threading.Tasks.TaskScheduler.Default);
         }
 
         NavigateToItem ToItem(CodeSymbol symbol)

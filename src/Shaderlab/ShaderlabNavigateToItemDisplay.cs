@@ -44,7 +44,7 @@ namespace ShaderlabVSPro.Shaderlab
             get
             {
                 // Only the file name is shown, not its directory.
-                string fileName = Path.GetFileName(symbol.Location.Uri.AbsolutePath);
+                string fileName = Path.GetFileName(symbol.Location.Uri.LocalPath);
                 return string.Format("({0}) {1} (in {2})", symbol.Type, symbol.Name, fileName);
             }
         }

@@ -99,7 +99,7 @@ namespace ShaderlabVSPro.Shaderlab
                 {
                     viewLevel++;
                 }
-                else if (trimmedLine.StartsWith("}"))
+                if (trimmedLine.StartsWith("}"))
                 {
                     currentIndentLevel--;
                     viewLevel--;

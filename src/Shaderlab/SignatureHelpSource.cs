@@ -122,7 +122,8 @@ namespace ShaderlabVSPro.Shaderlab
             var triggerPoint = session.GetTriggerPoint(currentSnapshot);
             if (triggerPoint == null) return;
 
-            var point = triggerPoint.Value;
+            // The typed '(' is not in the buffer yet, so the name ends before the trigger point.
+            var point = triggerPoint.Value.Position > 0 ? triggerPoint.Value - 1 : triggerPoint.Value;
             // Step back over whitespace so "foo (" still resolves to foo. The point > 0 test stops
             // at the buffer start.
             while (point > 0 && char.IsWhiteSpace(point.GetChar()))
@@ -233,7 +234,8 @@ namespace ShaderlabVSPro.Shaderlab
             string[] strArrays = sign.Split(new[] { '(', ',', ')', ';' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             var parameters = new List<IParameter>();
-            int searchOffset = 0;
+            // Parameters are looked for only after the '(', not in the return type or name.
+            int searchOffset = sign.IndexOf('(') + 1;
             for (int i = 1; i < strArrays.Length; ++i)
             {
                 var s = strArrays[i].Trim();

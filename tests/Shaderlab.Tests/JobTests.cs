@@ -1,6 +1,10 @@
 using System.IO;
 using System.Linq;
+using Microsoft.VisualStudio.Commanding;
 using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Classification;
+using Microsoft.VisualStudio.Text.Editor.Commanding.Commands;
+using Shaderlab.Stubs;
 using ShaderlabHost;
 using Xunit;
 
@@ -49,6 +53,23 @@ namespace Shaderlab.Tests
 
             Assert.Contains(spans, s => s.Span.GetText() == "dot" && s.ClassificationType.Classification == "ShaderlabFunction");
             Assert.Contains(spans, s => s.Span.GetText() == "Shader" && s.ClassificationType.Classification == "ShaderlabKeyword");
+
+            // A name with its '(' on the next line, after an edit whose first classified line is a
+            // block comment.
+            var edited = Open("/* c */\nfloat4 frag\n(float a)\n{\n}\n");
+            var classifier = EditorHost.Export<IClassifierProvider>().GetClassifier(edited.Buffer);
+            classifier.GetClassificationSpans(edited.Buffer.CurrentSnapshot.GetLineFromLineNumber(1).Extent);
+            using (var edit = edited.Buffer.CreateEdit())
+            {
+                edit.Insert(0, "\n");
+                edit.Apply();
+            }
+            var snapshot = edited.Buffer.CurrentSnapshot;
+            classifier.GetClassificationSpans(snapshot.GetLineFromLineNumber(1).Extent);
+            var function = classifier.GetClassificationSpans(snapshot.GetLineFromLineNumber(2).Extent).Single(s => s.ClassificationType.Classification == "ShaderlabFunction");
+
+            Assert.Same(snapshot, function.Span.Snapshot);
+            Assert.Equal("frag", function.Span.GetText());
         }
 
         [Fact]
@@ -98,6 +119,17 @@ namespace Shaderlab.Tests
         }
 
         [Fact]
+        public void FormatOnSaveLetsTheSaveGoOn()
+        {
+            var host = Open();
+            var handler = (ICommandHandler<SaveCommandArgs>)EditorHost.Export<ICommandHandler>("ShaderlabFormatOnSave");
+
+            // No options page here, so format on save is off.
+            Assert.False(handler.ExecuteCommand(new SaveCommandArgs(host.View, host.Buffer), new CommandExecutionContext(new UIThreadOperationContext())));
+            Assert.Equal(Shader, host.Text);
+        }
+
+        [Fact]
         public void CommentingAddsAndRemovesLineComments()
         {
             var host = Open("a;\n    b;\n");
@@ -144,6 +176,10 @@ namespace Shaderlab.Tests
                 edit.Apply();
             }
             Assert.Equal("float4 y", signature.CurrentParameter.Name);
+
+            // '(' typed at the very end of the buffer, and right before a ';'.
+            Assert.Single(Open("float4 c = lerp").Signatures(caret));
+            Assert.Single(Open("float4 c = lerp;").Signatures(caret));
         }
 
         [Fact]
