@@ -84,10 +84,10 @@ namespace ShaderlabVSPro.LanguageServices
             }
 
             // Whatever follows the last match, or the whole input when nothing matched.
-            string text2 = code.Substring(position);
-            if (!string.IsNullOrEmpty(text2))
+            string remainingText = code.Substring(position);
+            if (!string.IsNullOrEmpty(remainingText))
             {
-                tokens.Add(CreateToken(position, text2, "ShaderlabText"));
+                tokens.Add(CreateToken(position, remainingText, "ShaderlabText"));
             }
 
             return tokens;

@@ -379,13 +379,13 @@ namespace ShaderlabVSPro.LanguageServices
                     // this may become complex, the follow way is mostly Unity Editor use, mostly used.
                     if (filePath.IndexOf(searchString.ToLower()) != -1)
                     {
-                        var filePath0 = Path.Combine(projectRootPath, @"Packages", folderName, filePathInCode.Substring(@"packages/".Length + subPackageName.Length + 1));
-                        if (!Directory.Exists(filePath0) && !File.Exists(filePath0))
+                        var packageFilePath = Path.Combine(projectRootPath, @"Packages", folderName, filePathInCode.Substring(@"packages/".Length + subPackageName.Length + 1));
+                        if (!Directory.Exists(packageFilePath) && !File.Exists(packageFilePath))
                         {
                             // The PackageCache path is returned even if it does not exist either.
-                            filePath0 = Path.Combine(projectRootPath, @"Library", "PackageCache", folderName, fileName);
+                            packageFilePath = Path.Combine(projectRootPath, @"Library", "PackageCache", folderName, fileName);
                         }
-                        return new string[] { filePath0 };
+                        return new string[] { packageFilePath };
                     }
                 }
 
@@ -445,9 +445,7 @@ namespace ShaderlabVSPro.LanguageServices
         /// <returns></returns>
         public static string GetCleanPackagePolderName(string folderName)
         {
-            var match = CleanFolderRegexPattern.Replace(folderName, @"");
-
-            return match;
+            return CleanFolderRegexPattern.Replace(folderName, @"");
         }
 
         /// <summary>

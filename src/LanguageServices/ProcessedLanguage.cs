@@ -63,7 +63,7 @@ namespace ShaderlabVSPro.LanguageServices
 
         private void BuildKeywords(StringBuilder regex, Language language)
         {
-            var scopeName = string.Format("ShaderlabText");
+            var scopeName = "ShaderlabText";
             // Without rules this is the first branch, which takes no leading "|".
             var builder = string.Format(@"{1}(?<{0}>\w+)", scopeName, ScopeMaps.Count == 0 ? string.Empty : "|");
 

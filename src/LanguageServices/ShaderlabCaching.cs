@@ -335,8 +335,7 @@ namespace ShaderlabVSPro.LanguageServices
             string key = documentPath.ToLower();
             if (!map.ContainsKey(key))
             {
-                IEnumerable<T> list = new List<T>();
-                return list;
+                return new List<T>();
             }
 
             return map[key];

@@ -292,21 +292,20 @@ namespace ShaderlabVSPro.LanguageServices
         {
             return GetCompletionFromMatchResult(code, MacrosPattern, match =>
             {
-                var string2d = match.Value;
-                var left = string2d.IndexOf("(");
-                var fixedValue = string.Empty;
+                var defineText = match.Value;
+                var left = defineText.IndexOf("(");
                 // Index 8 skips "#define", which is 7 characters, and the separator MacrosPattern
                 // requires after it; Trim removes any further blanks. "#define FOO(a)" gives name
                 // FOO and, since it takes arguments, Method kind with "FOO(a)" as the description.
                 if (left != -1)
                 {
-                    var value2 = string2d.Substring(8, left - 8).Trim();
-                    return new ShaderlabCompletion(value2, value2, string2d.Substring(8).Trim(), ShaderlabKindType.Method,"");
+                    var macroName = defineText.Substring(8, left - 8).Trim();
+                    return new ShaderlabCompletion(macroName, macroName, defineText.Substring(8).Trim(), ShaderlabKindType.Method,"");
                 }
                 else
                 {
-                    var value2 = string2d.Substring(8).Trim();
-                    return new ShaderlabCompletion(value2, value2, string2d, ShaderlabKindType.Macros,"");
+                    var macroName = defineText.Substring(8).Trim();
+                    return new ShaderlabCompletion(macroName, macroName, defineText, ShaderlabKindType.Macros,"");
                 }
             });
         }
@@ -653,14 +652,14 @@ namespace ShaderlabVSPro.LanguageServices
                 foreach (var name in variablesName)
                 {
                     int start = match.Index + cs.Start;
-                    var cs2 = new CodeSymbol(name, ShaderlabKindType.Field,
+                    var variableSymbol = new CodeSymbol(name, ShaderlabKindType.Field,
                         new Location()
                         {
                             Uri = cs.Location.Uri,
                             Span = GetTextSpanFromPosition(snapshot, start)
                         })
                     { Start = start };
-                    cs.Children.Add(cs2);
+                    cs.Children.Add(variableSymbol);
                 }
             }
             // The name becomes the bare method name only here, because GetMethodScopeCode above
@@ -802,11 +801,11 @@ namespace ShaderlabVSPro.LanguageServices
 
             // One character past the word is kept so the hierarchy scan, which skips the last
             // character, still sees the whole word.
-            var position2 = range.Span.End.Position + 1;
+            var wordEnd = range.Span.End.Position + 1;
             // At the end of the text the position is clamped to the length so Substring stays in
             // range.
-            position2 = position2 > fullCode.Length - 1 ? fullCode.Length : position2;
-            var variablesHierarchy = GetVariablesHierachy(fullCode.Substring(0, position2), -1);
+            wordEnd = wordEnd > fullCode.Length - 1 ? fullCode.Length : wordEnd;
+            var variablesHierarchy = GetVariablesHierachy(fullCode.Substring(0, wordEnd), -1);
 
             //quick search for getting definition with word search string
             searchWord = range.Span.GetText();
@@ -834,10 +833,10 @@ namespace ShaderlabVSPro.LanguageServices
                     if (System.IO.File.Exists(file.Path))
                     {
                         document = ShaderlabCaching.GetTextDocument(file, contentType, textDocumentFactoryService, textBufferFactoryService);
-                        var possibleSymbols2 = ShaderlabService.GetPossibleCodeSymbols(ShaderlabService.GetDocumentSymbolsFromCache(file, document, true), searchWord, typeName, hasTypeInHierachy, true);
-                        if (possibleSymbols2.Count > 0)
+                        var includeSymbols = ShaderlabService.GetPossibleCodeSymbols(ShaderlabService.GetDocumentSymbolsFromCache(file, document, true), searchWord, typeName, hasTypeInHierachy, true);
+                        if (includeSymbols.Count > 0)
                         {
-                            var location = ShaderlabService.GetLocationInPossibleCodeSymbols(possibleSymbols2, position2, true);
+                            var location = ShaderlabService.GetLocationInPossibleCodeSymbols(includeSymbols, wordEnd, true);
                             if (location != null)
                                 return location;
                         }
@@ -846,9 +845,9 @@ namespace ShaderlabVSPro.LanguageServices
             }
             // Takes the candidate nearest to the end of the word. document is set back to this
             // buffer's document, which also covers an include search that found nothing.
-            var location2 = ShaderlabService.GetLocationInPossibleCodeSymbols(possibleSymbols, position2);
+            var nearestLocation = ShaderlabService.GetLocationInPossibleCodeSymbols(possibleSymbols, wordEnd);
             textDocumentFactoryService.TryGetTextDocument(snapshot.TextBuffer, out document);
-            return location2;
+            return nearestLocation;
         }
         /// <summary>
         /// A single match in an include is returned as it is. Otherwise the symbol whose Start is
@@ -1101,8 +1100,8 @@ namespace ShaderlabVSPro.LanguageServices
                                 var segment = new CodeSegment(codeStr, CodeSegmentType.Code);
                                 segements.Add(segment);
                             }
-                            var segment2 = new CodeSegment(commentStr, CodeSegmentType.Comment);
-                            segements.Add(segment2);
+                            var commentSegment = new CodeSegment(commentStr, CodeSegmentType.Comment);
+                            segements.Add(commentSegment);
                             commentStart = -1;
                             codeStart = i + 1;
                             continue;
@@ -1121,8 +1120,8 @@ namespace ShaderlabVSPro.LanguageServices
                                     var segment = new CodeSegment(codeStr, CodeSegmentType.Code);
                                     segements.Add(segment);
                                 }
-                                var segment2 = new CodeSegment(commentStr, CodeSegmentType.Comment);
-                                segements.Add(segment2);
+                                var commentSegment = new CodeSegment(commentStr, CodeSegmentType.Comment);
+                                segements.Add(commentSegment);
                                 commentStart = -1;
                                 codeStart = i + 2;
                                 isBlockComment = false;
@@ -1138,14 +1137,14 @@ namespace ShaderlabVSPro.LanguageServices
                     else if (ch == '"' & isStringText && commentStart == -1)
                     {
                         var codeStr = codeText.Substring(codeStart, stringStart - codeStart);
-                        var commentStr = codeText.Substring(stringStart, i + 1 - stringStart);
+                        var stringStr = codeText.Substring(stringStart, i + 1 - stringStart);
                         if (!string.IsNullOrEmpty(codeStr))
                         {
                             var segment = new CodeSegment(codeStr, CodeSegmentType.Code);
                             segements.Add(segment);
                         }
-                        var segment2 = new CodeSegment(commentStr, CodeSegmentType.String);
-                        segements.Add(segment2);
+                        var stringSegment = new CodeSegment(stringStr, CodeSegmentType.String);
+                        segements.Add(stringSegment);
                         stringStart = -1;
                         isStringText = false;
                         codeStart = i + 1;
@@ -1335,13 +1334,11 @@ namespace ShaderlabVSPro.LanguageServices
                     files.Add(strs[1].ToLower());
                 }
             }
-            List<string> list = files.ToArray().ToList();
-            return list.ToArray();
+            return files.ToArray();
         }
         public static bool IsInIncludeLine(string lineText)
         {
-            var match1 = IncludeDefinitionPattern.Match(lineText);
-            return match1.Success;
+            return IncludeDefinitionPattern.Match(lineText).Success;
         }
         /// <summary>
         /// Collects the whole include tree depth first, using a stack. Each nested include is
@@ -1390,17 +1387,17 @@ namespace ShaderlabVSPro.LanguageServices
             }
             while (stackcodes.Count > 0)
             {
-                var code2 = stackcodes.Pop();
-                if (code2 == null)
+                var includeFile = stackcodes.Pop();
+                if (includeFile == null)
                     continue;
-                if (stackHash.Contains(code2.Path.ToLower()))
+                if (stackHash.Contains(includeFile.Path.ToLower()))
                     continue;
-                stackHash.Add(code2.Path.ToLower());
-                codes.Add(code2);
-                var files = GetIncludeFiles(code2.Content, 0);
+                stackHash.Add(includeFile.Path.ToLower());
+                codes.Add(includeFile);
+                var files = GetIncludeFiles(includeFile.Content, 0);
                 foreach (var f in files)
                 {
-                    var path = PathManager.GetPath(code2.Path, f);
+                    var path = PathManager.GetPath(includeFile.Path, f);
 
                     if (!string.IsNullOrEmpty(path))
                     {
@@ -1415,13 +1412,13 @@ namespace ShaderlabVSPro.LanguageServices
 
             // Keeps only the first entry for each lowercased path.
             var resultCodes = new List<IncludeFile>();
-            var hash2 = new HashSet<string>();
-            foreach (var code2 in codes)
+            var resultPaths = new HashSet<string>();
+            foreach (var includeFile in codes)
             {
-                if (hash2.Contains(code2.Path.ToLower()))
+                if (resultPaths.Contains(includeFile.Path.ToLower()))
                     continue;
-                resultCodes.Add(code2);
-                hash2.Add(code2.Path.ToLower());
+                resultCodes.Add(includeFile);
+                resultPaths.Add(includeFile.Path.ToLower());
             }
             return resultCodes;
         }
@@ -1480,11 +1477,11 @@ namespace ShaderlabVSPro.LanguageServices
                                     var names = field.Name.Split(new char[] { ',' });
                                     for (int j = 0; j < names.Length; j++)
                                     {
-                                        var field2 = new TypeFieldInformation();
-                                        field2.Name = names[j].Trim();
-                                        field2.Documentation = field.Documentation;
-                                        field2.Type = field.Type;
-                                        typeInfo.Fields.Add(field2);
+                                        var splitField = new TypeFieldInformation();
+                                        splitField.Name = names[j].Trim();
+                                        splitField.Documentation = field.Documentation;
+                                        splitField.Type = field.Type;
+                                        typeInfo.Fields.Add(splitField);
                                     }
                                 }
                                 else
@@ -1508,23 +1505,23 @@ namespace ShaderlabVSPro.LanguageServices
         public static TypeFieldInformation GetTypeFieldInformation(string code)
         {
             //filter end comments
-            var str1 = code.Trim();
-            var indexOfComment = str1.IndexOf("//");
+            var declaration = code.Trim();
+            var indexOfComment = declaration.IndexOf("//");
             if (indexOfComment != -1)
-                str1 = str1.Substring(0, indexOfComment + 1);
+                declaration = declaration.Substring(0, indexOfComment + 1);
 
             //filter out the annotation parts, like Tex2D(textureNam, "Texture288", "")
-            indexOfComment = str1.IndexOf(":");
+            indexOfComment = declaration.IndexOf(":");
             if (indexOfComment != -1)
-                str1 = str1.Split(new char[] { ':' }, 2)[0];
+                declaration = declaration.Split(new char[] { ':' }, 2)[0];
 
             //multiple variables on single line
-            if (str1.IndexOf(",") != -1)
+            if (declaration.IndexOf(",") != -1)
             {
                 // The trailing ';' is dropped so it does not end up in the last name.
-                if (str1.EndsWith(";"))
-                    str1 = str1.Substring(0, str1.Length - 1);
-                var strs = str1.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                if (declaration.EndsWith(";"))
+                    declaration = declaration.Substring(0, declaration.Length - 1);
+                var strs = declaration.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 var field = new TypeFieldInformation();
                 var heads = strs[0].Split(new char[] { ' ' });
                 if (heads.Length >= 2)
@@ -1540,7 +1537,7 @@ namespace ShaderlabVSPro.LanguageServices
             }
 
             //one variable on single line
-            var strings = str1.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var strings = declaration.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (strings.Length >= 2)
             {
                 var field = new TypeFieldInformation();
@@ -1735,17 +1732,17 @@ namespace ShaderlabVSPro.LanguageServices
             var concurrentTypes = new ConcurrentBag<TypeInformation>();
             Parallel.ForEach(includeFiles, file =>
             {
-                IEnumerable<TypeInformation> types2;
+                IEnumerable<TypeInformation> fileTypes;
                 // An include is parsed again only when the cache reports this file modified;
                 // otherwise its cached types are reused.
                 if (ShaderlabCaching.IsFileModified(file, CachingType.Types))
                 {
-                    types2 = ShaderlabService.GetTypesAndItsChildren(file.Content);
-                    ShaderlabCaching.CacheDocumentTypes(file.Path, file.Timestamp, types2);
+                    fileTypes = ShaderlabService.GetTypesAndItsChildren(file.Content);
+                    ShaderlabCaching.CacheDocumentTypes(file.Path, file.Timestamp, fileTypes);
                 }
                 else
-                    types2 = ShaderlabCaching.GetDocumentTypes(file.Path);
-                foreach (var item in types2)
+                    fileTypes = ShaderlabCaching.GetDocumentTypes(file.Path);
+                foreach (var item in fileTypes)
                 {
                     concurrentTypes.Add(item);
                 }
