@@ -92,7 +92,6 @@ namespace ShaderlabVSPro.LanguageServices
         /// <returns>Formatted code</returns>
         public string FormatDocument()
         {
-            int codeLength = this.code.Length;
             List<CodeSegment> segments = ShaderlabService.GetCodeSegments(this.code);
 
             for (int i = 0; i < segments.Count; i++)
@@ -297,7 +296,7 @@ namespace ShaderlabVSPro.LanguageServices
 
             // Rounds up, so a partial indent counts as a full level. With tabSize 4, "\t  x"
             // measures 4 + 2 = 6 columns, giving level 2.
-            return (int)Math.Ceiling((double)spaceCount / (double)this.tabSize);
+            return (int)Math.Ceiling((double)spaceCount / this.tabSize);
         }
 
         private SnapshotPoint GetBoundaryIfMatch(ITextSnapshot textSnapshot, string fullCode, SnapshotPoint checkPos, Regex pattern, bool retStart)
@@ -999,9 +998,7 @@ namespace ShaderlabVSPro.LanguageServices
 
         private string FormatProgramClourse(string code)
         {
-            string line2 = code.RegexReplaceIngoreCase(@"(\n?)[ \t]*?(CGPROGRAM|ENDCG|GLSLPROGRAM|ENDGLSL|HLSLPROGRAM|ENDHLSL)([ \t]*)([\r\n]+)", "$1$2$4");
-
-            return line2;
+            return code.RegexReplaceIngoreCase(@"(\n?)[ \t]*?(CGPROGRAM|ENDCG|GLSLPROGRAM|ENDGLSL|HLSLPROGRAM|ENDHLSL)([ \t]*)([\r\n]+)", "$1$2$4");
         }
         /// <summary>
         /// Format the format
@@ -1032,13 +1029,10 @@ namespace ShaderlabVSPro.LanguageServices
             string line1 = code.RegexReplaceIngoreCase(@"\s*{[ \t]*\r?\n?", lcs + "{\r\n");
             string line2 = line1.RegexReplaceIngoreCase(@"\s*}[ \t]?", "\r\n}");
             string empty = line2.RegexReplaceIngoreCase(@"\s*{\s*}", " { }");
-            string noComment = empty.RegexReplaceIngoreCase(string.Format(""), string.Format(""));
 
-            var semicolon = this.FormatSemicolon(noComment);
+            var semicolon = this.FormatSemicolon(empty);
 
-            string optr = this.FormatLineSymbols(semicolon);
-
-            return optr;
+            return this.FormatLineSymbols(semicolon);
         }
 
         /// <summary>
@@ -1051,8 +1045,7 @@ namespace ShaderlabVSPro.LanguageServices
             // "} ;" becomes "};" followed by a line break.
             string line1 = code.RegexReplaceIngoreCase(@"}\s*;\r?\n?", "};\r\n");
             // Exactly one space separates ";" from a following backslash.
-            string line2 = line1.RegexReplaceIngoreCase(@";\s*\\", "; \\");
-            return line2;
+            return line1.RegexReplaceIngoreCase(@";\s*\\", "; \\");
         }
 
 
@@ -1248,8 +1241,7 @@ namespace ShaderlabVSPro.LanguageServices
             string line3 = line2.RegexReplace(@"\}[ \t\r\n]*else", "}" + lcs + "else");
             string line4 = line3.RegexReplace(@"do[ \t]*{[ \t]*}", "do" + lcs + "{ \r\n\r\n}");
             string line5 = line4.RegexReplace(@"if[ \t]*\(", "if (");
-            string line6 = line5.RegexReplace(@"for\s*\(([\s\S]*?)\s*;\s*([\s\S]*?)\s*;\s*([\s\S]*?)\s*?\)", @"for ($1; $2; $3)");
-            return line6;
+            return line5.RegexReplace(@"for\s*\(([\s\S]*?)\s*;\s*([\s\S]*?)\s*;\s*([\s\S]*?)\s*?\)", @"for ($1; $2; $3)");
         }
 
         /// <summary>
