@@ -105,8 +105,8 @@ namespace ShaderlabVSPro.Shaderlab
             }
             else
             {
-                string physicalView = location.Uri.LocalPath;
-                VsShellUtilities.OpenDocument(ServiceProvider, physicalView, Guid.Empty, out IVsUIHierarchy uiHierarchy, out uint itemID, out IVsWindowFrame windowFrame, out IVsTextView textView);
+                string filePath = location.Uri.LocalPath;
+                VsShellUtilities.OpenDocument(ServiceProvider, filePath, Guid.Empty, out IVsUIHierarchy uiHierarchy, out uint itemID, out IVsWindowFrame windowFrame, out IVsTextView textView);
                 // Centers the start line, then places the caret at the span's start line and
                 // column.
                 textView.CenterLines(location.Span.iStartLine, 1);

@@ -20,7 +20,7 @@ namespace ShaderlabVSPro.Shaderlab
         private ShaderlabCompletionSourceProvider sourceProvider;
         private ITextBuffer textBuffer;
         private ITextDocument textDocument;
-        private static Dictionary<ShaderlabKindType, ImageSource> GraphyMap;
+        private static Dictionary<ShaderlabKindType, ImageSource> GlyphMap;
         private static List<Completion> SnippetCompletions;
 
         static ShaderlabCompletionSource()
@@ -66,11 +66,11 @@ namespace ShaderlabVSPro.Shaderlab
                 // The full name was stored in additionType above, before this cut. So the joined
                 // list keeps template names such as `Foo<T>`, while the completion shows and
                 // inserts `Foo`.
-                int numberOfConvariance = s.DisplayText.IndexOf("<");
-                if (numberOfConvariance != -1)
+                int templateStart = s.DisplayText.IndexOf("<");
+                if (templateStart != -1)
                 {
                     //is template
-                    s.DisplayText = s.DisplayText.Substring(0, numberOfConvariance);
+                    s.DisplayText = s.DisplayText.Substring(0, templateStart);
                     s.InsertText = s.DisplayText;
                 }
             });
@@ -210,8 +210,7 @@ namespace ShaderlabVSPro.Shaderlab
             int replaceLength = end - start - 1;
 
 
-            ITrackingSpan result = currentPoint.Snapshot.CreateTrackingSpan(new Span(start + 1, replaceLength < 0 ? 0 : replaceLength), SpanTrackingMode.EdgeExclusive);
-            return result;
+            return currentPoint.Snapshot.CreateTrackingSpan(new Span(start + 1, replaceLength < 0 ? 0 : replaceLength), SpanTrackingMode.EdgeExclusive);
         }
 
         private bool IsInCommentOrStrings(int pos, List<Token> tokens)
@@ -241,38 +240,38 @@ namespace ShaderlabVSPro.Shaderlab
         {
             // The map is static and filled once, using the glyph service of the first instance
             // that asks. Later instances reuse it.
-            if (GraphyMap == null)
+            if (GlyphMap == null)
             {
-                GraphyMap = new Dictionary<ShaderlabKindType, ImageSource>();
-                var gs = sourceProvider.glyphService;
-                GraphyMap.Add(ShaderlabKindType.Folder, gs.GetGlyph(StandardGlyphGroup.GlyphOpenFolder, StandardGlyphItem.GlyphItemPublic));
-                GraphyMap.Add(ShaderlabKindType.File, gs.GetGlyph(StandardGlyphGroup.GlyphBscFile, StandardGlyphItem.GlyphItemPublic));
-                GraphyMap.Add(ShaderlabKindType.Type, gs.GetGlyph(StandardGlyphGroup.GlyphGroupClass, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap = new Dictionary<ShaderlabKindType, ImageSource>();
+                var glyphService = sourceProvider.glyphService;
+                GlyphMap.Add(ShaderlabKindType.Folder, glyphService.GetGlyph(StandardGlyphGroup.GlyphOpenFolder, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.File, glyphService.GetGlyph(StandardGlyphGroup.GlyphBscFile, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Type, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupClass, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Property, gs.GetGlyph(StandardGlyphGroup.GlyphGroupProperty, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Property, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupProperty, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Event, gs.GetGlyph(StandardGlyphGroup.GlyphGroupEvent, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Event, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupEvent, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Field, gs.GetGlyph(StandardGlyphGroup.GlyphGroupField, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Field, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupField, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.KeyWords, gs.GetGlyph(StandardGlyphGroup.GlyphKeyword, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.KeyWords, glyphService.GetGlyph(StandardGlyphGroup.GlyphKeyword, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Method, gs.GetGlyph(StandardGlyphGroup.GlyphGroupMethod, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Method, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupMethod, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Values, gs.GetGlyph(StandardGlyphGroup.GlyphGroupValueType, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Values, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupValueType, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Variables, gs.GetGlyph(StandardGlyphGroup.GlyphGroupVariable, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Variables, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupVariable, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Snippet, gs.GetGlyph(StandardGlyphGroup.GlyphCSharpExpansion, StandardGlyphItem.GlyphItemShortcut));
+                GlyphMap.Add(ShaderlabKindType.Snippet, glyphService.GetGlyph(StandardGlyphGroup.GlyphCSharpExpansion, StandardGlyphItem.GlyphItemShortcut));
 
-                GraphyMap.Add(ShaderlabKindType.Constants, gs.GetGlyph(StandardGlyphGroup.GlyphGroupConstant, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Constants, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupConstant, StandardGlyphItem.GlyphItemPublic));
 
-                GraphyMap.Add(ShaderlabKindType.Literal, gs.GetGlyph(StandardGlyphGroup.GlyphGroupConstant, StandardGlyphItem.GlyphItemPublic));
+                GlyphMap.Add(ShaderlabKindType.Literal, glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupConstant, StandardGlyphItem.GlyphItemPublic));
             }
 
-            if (GraphyMap.ContainsKey(type))
+            if (GlyphMap.ContainsKey(type))
             {
-                return GraphyMap[type];
+                return GlyphMap[type];
             }
 
             // Kinds without an entry fall back to the constant glyph, the same one that Constants
@@ -295,8 +294,7 @@ namespace ShaderlabVSPro.Shaderlab
             var idx = headerCode.ToLower().IndexOf("tags");
             if (idx != -1)//在Pass难，检查Tag内部，可能的情况Tags { Key = Value }
             {
-                var surportedCode = headerCode.Substring(idx + 4).Trim();
-                return surportedCode;
+                return headerCode.Substring(idx + 4).Trim();
             }
             return string.Empty;
         }
@@ -307,8 +305,8 @@ namespace ShaderlabVSPro.Shaderlab
         /// </summary>
         private bool IsInTagsClourse(string code, int pos)
         {
-            var surportedCode = GetTagsCode(code, pos);
-            if (!string.IsNullOrEmpty(surportedCode) && surportedCode.StartsWith("{") && !surportedCode.Contains("}"))
+            var tagsCode = GetTagsCode(code, pos);
+            if (!string.IsNullOrEmpty(tagsCode) && tagsCode.StartsWith("{") && !tagsCode.Contains("}"))
             {
                 return true;
             }
@@ -323,23 +321,23 @@ namespace ShaderlabVSPro.Shaderlab
                 return rtn;
             }
 
-            var surportedCode = GetTagsCode(code, pos);
+            var tagsCode = GetTagsCode(code, pos);
 
-            int last = Utilities.IndexOfNonWSInSingleLine(surportedCode, surportedCode.Length - 1);
+            int last = Utilities.IndexOfNonWSInSingleLine(tagsCode, tagsCode.Length - 1);
 
             if (last == -1)
             {
                 return rtn;
             }
 
-            char lastChar = surportedCode[last];
+            char lastChar = tagsCode[last];
 
             // With an even number of quotes the last quote closes a string, so the caret sits
             // right after a finished key or value and nothing is offered.
             if (lastChar == '"')
             {
                 int count = 0;
-                foreach (var item in surportedCode)
+                foreach (var item in tagsCode)
                 {
                     if (item == '"')
                     {
@@ -354,7 +352,7 @@ namespace ShaderlabVSPro.Shaderlab
             // Turning '{' and '"' into '=' and dropping spaces leaves keys and values alternating.
             // For `{ "Queue" = "` the text becomes `==Queue===`, which splits to ["Queue"]. An odd
             // count means a key is waiting for its value; an even count means a new key is due.
-            var split = surportedCode.Replace('{', '=').Replace('"', '=').Replace(" ", "").Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+            var split = tagsCode.Replace('{', '=').Replace('"', '=').Replace(" ", "").Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
             if (split.Length == 0)
             {
                 return ShaderlabCaching.TagsKeyCompletions.Select(ToCompletion).ToList();
@@ -405,12 +403,10 @@ namespace ShaderlabVSPro.Shaderlab
         {
             SnapshotPoint currentPoint = (session.TextView.Caret.Position.BufferPosition) - 1;
 
-            var c = currentPoint.GetChar();
             int replaceLength = 0;
             // This is an empty span at the caret, so choosing an item inserts text without
             // replacing anything already typed.
-            ITrackingSpan result = currentPoint.Snapshot.CreateTrackingSpan(new Span(currentPoint + 1, replaceLength), SpanTrackingMode.EdgeInclusive);
-            return result;
+            return currentPoint.Snapshot.CreateTrackingSpan(new Span(currentPoint + 1, replaceLength), SpanTrackingMode.EdgeInclusive);
         }
 
         #endregion
@@ -463,7 +459,7 @@ namespace ShaderlabVSPro.Shaderlab
                     end -= 1;
                 }
                 int length = Math.Max(0, currentPoint - end - 1);
-                return currentPoint.Snapshot.CreateTrackingSpan(new Span((int)(end + 1), length), SpanTrackingMode.EdgeInclusive);
+                return currentPoint.Snapshot.CreateTrackingSpan(new Span(end + 1, length), SpanTrackingMode.EdgeInclusive);
             }
             return FindTokenSpan(session);
         }
@@ -504,7 +500,7 @@ namespace ShaderlabVSPro.Shaderlab
                 // Example: in `i.uv` with the caret after 'v', currentPoint is 3 and the dot is at
                 // 1. The span therefore starts at 2 with length 2 and replaces `uv`.
                 int length = Math.Max(0, currentPoint - start);
-                return currentPoint.Snapshot.CreateTrackingSpan(new Span((int)(start + 1), length), SpanTrackingMode.EdgeInclusive);
+                return currentPoint.Snapshot.CreateTrackingSpan(new Span(start + 1, length), SpanTrackingMode.EdgeInclusive);
             }
 
             return FindTokenSpan(session);
@@ -749,7 +745,7 @@ namespace ShaderlabVSPro.Shaderlab
                 {
                     if (IsInSemantic(lineText, inLinePos))
                     {
-                        items = ShaderlabService.GetRegistersFromData().Select(ToCompletion).ToList(); ;
+                        items = ShaderlabService.GetRegistersFromData().Select(ToCompletion).ToList();
                         span = FindSemanticSpan(session);
                     }
                     // This is a separate if, so when one of the branches below also matches, it

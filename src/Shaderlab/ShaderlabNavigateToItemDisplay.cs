@@ -71,15 +71,15 @@ namespace ShaderlabVSPro.Shaderlab
             Microsoft.VisualStudio.Shell.Interop.IVsUIHierarchy iVsUIHierarchy;
             uint itemId;
             Microsoft.VisualStudio.TextManager.Interop.IVsTextView textView;
-            Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame value;
-            ShaderlabVSPro.LanguageServices.Location item = symbol.Location;
+            Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame windowFrame;
+            ShaderlabVSPro.LanguageServices.Location location = symbol.Location;
             // LocalPath turns the file URI into a file system path. Guid.Empty opens the document
             // in its default view.
-            VsShellUtilities.OpenDocument(serviceProvider, item.Uri.LocalPath, Guid.Empty, out iVsUIHierarchy, out itemId, out value, out textView);
+            VsShellUtilities.OpenDocument(serviceProvider, location.Uri.LocalPath, Guid.Empty, out iVsUIHierarchy, out itemId, out windowFrame, out textView);
             // Centre the start line first, then put the caret at the symbol's start line and
             // column. Both come from the location's span.
-            textView.CenterLines(item.Span.iStartLine, 1);
-            textView.SetCaretPos(item.Span.iStartLine, item.Span.iStartIndex);
+            textView.CenterLines(location.Span.iStartLine, 1);
+            textView.SetCaretPos(location.Span.iStartLine, location.Span.iStartIndex);
         }
 
         public ShaderlabNavigateToItemDisplay(CodeSymbol codeSymbol, ShaderlabNavigateToIconFactory iconFactory, IServiceProvider serviceProvider)

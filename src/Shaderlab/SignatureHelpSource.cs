@@ -135,7 +135,7 @@ namespace ShaderlabVSPro.Shaderlab
 
             // EdgeInclusive lets the span grow while text is typed at its edges.
             var applicableToSpan = textBuffer.CurrentSnapshot.CreateTrackingSpan(wordSpan, SpanTrackingMode.EdgeInclusive);
-            AddFunctionsFromData(wordText, signatures, applicableToSpan, (int)triggerPoint.Value);
+            AddFunctionsFromData(wordText, signatures, applicableToSpan, triggerPoint.Value);
         }
         /// Adds the functions to the context from a data file containing details about each function.
         void AddFunctionsFromData(string word, IList<ISignature> signatures, ITrackingSpan span, int offset)
@@ -154,12 +154,12 @@ namespace ShaderlabVSPro.Shaderlab
 
             var text = textBuffer.CurrentSnapshot.GetText();
             var documentPath = textDocument.FilePath;
-            var contentPhase1 = text.Substring(0, offset);
-            var hh = ShaderlabService.GetVariablesHierachy(contentPhase1, -1);
+            var textBeforeOffset = text.Substring(0, offset);
+            var hierarchy = ShaderlabService.GetVariablesHierachy(textBeforeOffset, -1);
             string typeName = null;
             // Type resolution runs only when the hierarchy before the trigger has more than one
             // entry.
-            if (hh.Count > 1)
+            if (hierarchy.Count > 1)
             {
                 var allTypesInDocument = ShaderlabService.GetAllTypesInDocument(text, documentPath);
                 // For example, offset 20 and word "dot" give a start offset of 17.
@@ -223,46 +223,46 @@ namespace ShaderlabVSPro.Shaderlab
             }
             #endregion
 
-            var str = new Signature(textBuffer, sign, documentSignature, null);
+            var signature = new Signature(textBuffer, sign, documentSignature, null);
             // The handler lets the signature react to buffer edits, such as moving the current
             // parameter.
-            textBuffer.Changed += str.textBuffer_Changed;
+            textBuffer.Changed += signature.textBuffer_Changed;
 
             // Element 0 is the text before '(' and is skipped by starting at i = 1. For "float
             // dot(float3 a, float3 b)" the parameters are "float3 a" at 10 (length 8) and "float3
             // b" at 20. Empty pieces, such as one after a trailing ';', are dropped.
-            string[] strArrays = sign.Split(new[] { '(', ',', ')', ';' }, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] signatureParts = sign.Split(new[] { '(', ',', ')', ';' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             var parameters = new List<IParameter>();
             // Parameters are looked for only after the '(', not in the return type or name.
             int searchOffset = sign.IndexOf('(') + 1;
-            for (int i = 1; i < strArrays.Length; ++i)
+            for (int i = 1; i < signatureParts.Length; ++i)
             {
-                var s = strArrays[i].Trim();
+                var s = signatureParts[i].Trim();
 
                 if (!string.IsNullOrEmpty(s))
                 {
-                    var ee = sign.IndexOf(s, searchOffset);
-                    if (ee >= 0)
+                    var parameterStart = sign.IndexOf(s, searchOffset);
+                    if (parameterStart >= 0)
                     {
-                        var span2 = new Microsoft.VisualStudio.Text.Span(ee, s.Length);
+                        var locus = new Microsoft.VisualStudio.Text.Span(parameterStart, s.Length);
                         // Searching on from the previous match maps identical parameter texts to
                         // successive occurrences, not all to the first one.
-                        searchOffset = ee + s.Length;
+                        searchOffset = parameterStart + s.Length;
 
-                        var param = new Parameter("", span2, s, str);
+                        var param = new Parameter("", locus, s, signature);
                         parameters.Add(param);
                     }
                 }
             }
 
-            str.Parameters = new System.Collections.ObjectModel.ReadOnlyCollection<IParameter>(parameters);
-            str.ApplicableToSpan = span;
+            signature.Parameters = new System.Collections.ObjectModel.ReadOnlyCollection<IParameter>(parameters);
+            signature.ApplicableToSpan = span;
             // Parameters and ApplicableToSpan must be set before the current parameter is
             // computed.
-            str.ComputeCurrentParameter();
+            signature.ComputeCurrentParameter();
 
-            return str;
+            return signature;
         }
         /// Gets the best match for signature
         /// <param name="session">The session</param>
