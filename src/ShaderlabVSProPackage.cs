@@ -118,7 +118,7 @@ namespace ShaderlabVSPro
         public override void Register(RegistrationAttribute.RegistrationContext context)
         {
             using (RegistrationAttribute.Key key = context.CreateKey(string.Format(@"Languages\Language Services\{0}", languages)))
-                key.SetValue("ShowBraceCompletion", (object)1);
+                key.SetValue("ShowBraceCompletion", 1);
         }
 
         public override void Unregister(RegistrationAttribute.RegistrationContext context)

@@ -422,7 +422,7 @@ namespace ShaderlabVSPro.Shaderlab
             var endPoint = entire.Snapshot.GetLineFromLineNumber(region.End).End;
             var hoverText = GetHoverText(entire, startPoint, endPoint);
             var collapsedForm = "...";
-            var tag = new OutliningRegionTag(false, false, collapsedForm, hoverText.ToString());
+            var tag = new OutliningRegionTag(false, false, collapsedForm, hoverText);
             return new TagSpan<OutliningRegionTag>(new SnapshotSpan(startPoint, endPoint), tag);
         }
 

@@ -59,7 +59,7 @@ namespace ShaderlabVSPro.Shaderlab
         {
             if (vsExpansion != null)
             {
-                var snipId = new Guid("d93e449d-c6e5-47df-b055-a59430ea68af");
+                var snipId = new Guid(ShaderlabVSProPackage.PackageGuidString);
                 // The GUID is passed as the expansion language, and 0 means no disambiguation UI.
                 // On success exSession stays set until EndExpansion clears it.
                 if (vsExpansion.InsertNamedExpansion(title, path, span, this, snipId, 0, out exSession) == Microsoft.VisualStudio.VSConstants.S_OK)
