@@ -71,6 +71,7 @@ namespace ShaderlabVSPro.Shaderlab
         [Export(typeof(ClassificationTypeDefinition))]
         [Name("ShaderlabSelectionHighlight")]
         internal static ClassificationTypeDefinition SelectionHighlight;
+
+        #endregion
     }
 }
-#endregion
